@@ -80,7 +80,7 @@ public class Game:MonoBehaviour {
                 {
                     for (int i = 0; i < dataSave.drinksLockL.Count; i++)
                     {
-                        dataSave.drinksLockL[i] = true;
+                        dataSave.drinksLockL[i] = false;
                     }
                 }).AddTo(cd);
             }).AddTo(cd);
@@ -139,7 +139,7 @@ public class Game:MonoBehaviour {
                 rxPopup.init(3, 0);
 
                 // Take(1) handles only the first ad result from this popup.
-                rxPopup.getResult.Take(1).Select(r => r == ShowResult.Finished).Subscribe(_ =>
+                rxPopup.getResult.Take(1).Where(r => r == ShowResult.Finished).Subscribe(_ =>
                 {
                     rxPopup.gameObject.SetActive(false);
                     dataSave.drinksLockL[num] = false;
@@ -170,7 +170,7 @@ public class Game:MonoBehaviour {
             else
             {
                 rxPopup.init(1, db.drinks[num].cost);
-                rxPopup.getResult.Take(1).Select(r => r == ShowResult.Finished).Subscribe(_ =>
+                rxPopup.getResult.Take(1).Where(r => r == ShowResult.Finished).Subscribe(_ =>
                 {
                     // Not enough coins: watching the ad grants coinForAds coins and leaves the
                     // drink locked.
@@ -329,7 +329,7 @@ public class Game:MonoBehaviour {
         adsDisposible.Clear();
         rxPopup.init(0, 0);
 
-        rxPopup.getResult.Take(1).Select(r => r == ShowResult.Finished).Subscribe(_ =>
+        rxPopup.getResult.Take(1).Where(r => r == ShowResult.Finished).Subscribe(_ =>
         {
             COIN.Value += db.coinForAds;
             dataSave.coin = COIN.Value;

@@ -60,7 +60,6 @@ namespace UniRx
 		public static IObservable<long> EveryUpdate() => Engine.frame;
 		public static IObservable<long> TimerFrame(int dueTimeFrameCount) => EveryUpdate().Skip(dueTimeFrameCount - 1).Take(1);
 
-		public static IObservable<R> Select<T, R>(this IObservable<T> source, Func<T, R> selector) => System.Reactive.Linq.Observable.Select(source, selector);
 		public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate) => System.Reactive.Linq.Observable.Where(source, predicate);
 		public static IObservable<T> Take<T>(this IObservable<T> source, int count) => System.Reactive.Linq.Observable.Take(source, count);
 		public static IObservable<IList<T>> Buffer<T>(this IObservable<T> source, int count) => System.Reactive.Linq.Observable.Buffer(source, count);
