@@ -144,8 +144,8 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		class Routine { public MonoBehaviour owner; public string name; public IEnumerator steps; public float until; }
-		static List<Routine> routines = new List<Routine>();
+		internal class Routine { public MonoBehaviour owner; public string name; public IEnumerator steps; public float until; }
+		internal static List<Routine> routines = new List<Routine>();
 		bool awoken, live;
 
 		object Call(string method) => GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, null);
@@ -174,9 +174,8 @@ namespace UnityEngine
 		}
 
 		// A coroutine stops with its object, as in Unity.
-		internal static void RunCoroutines(bool clear = false)
+		internal static void RunCoroutines()
 		{
-			if (clear) routines.Clear();
 			foreach (var r in routines.ToArray())
 				if (!r.owner.gameObject.activeInHierarchy) routines.Remove(r);
 				else if (Time.time > r.until) Advance(r);
@@ -353,7 +352,7 @@ namespace UnityEngine
 		{
 			GameObject.KillAll();
 			doomed.Clear();
-			MonoBehaviour.RunCoroutines(true);
+			MonoBehaviour.routines.Clear();
 			DG.Tweening.DOTween.running.Clear();
 			clock = new HistoricalScheduler();
 			frame = new System.Reactive.Subjects.Subject<long>();
