@@ -75,9 +75,11 @@ public static class Scene
 	static DataBase.Drink Drink(string name, int cost, string fruit, Color color, string fruit2 = null, Color color2 = default) => new DataBase.Drink
 	{
 		name = name, cost = cost, color = color, color2 = color2, isTwoFruit = fruit2 != null,
-		fruitSpriteL = Art(fruit + "_full", fruit + "_half", fruit + "_low"),
-		fruitSpriteL2 = fruit2 == null ? null : Art(fruit2 + "_full", fruit2 + "_half", fruit2 + "_low")
+		fruitSpriteL = Levels(fruit), fruitSpriteL2 = Levels(fruit2)
 	};
+
+	// A source's sprites at 75, 50 and 25%.
+	static List<Sprite> Levels(string fruit) => fruit == null ? null : Art(fruit + "_full", fruit + "_half", fruit + "_low");
 
 	static DataBase.Fruit Fruit(string name, int cost, int coin, GameObject prefabs)
 	{

@@ -25,7 +25,8 @@ public class GameTests
 	static bool Shown(string name) => GameObject.Find(name) != null;
 	static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
 	static string Sprite(string name) => GameObject.Find(name).GetComponent<Image>().sprite.name;
-	static bool Mark(string button, string mark) => VLab.findChildObj(GameObject.Find(button).transform, mark).activeSelf;
+	static GameObject Child(string button, string name) => VLab.findChildObj(GameObject.Find(button).transform, name);
+	static bool Mark(string button, string mark) => Child(button, mark).activeSelf;
 	static DataSave Saved => (DataSave)PlayerPrefsSerializer.Load("data");
 	static int Drops => Object.FindObjectsOfType<LiquidParticle>().Length;
 	static int Fruit => Object.FindObjectsOfType<FruitParticle>().Length;
@@ -40,7 +41,7 @@ public class GameTests
 		Do("click play");
 		Assert.False(Mark("drink0", "icon") || Mark("drink0", "cost") || Mark("drink0", "lock"));
 		Assert.True(Mark("drink2", "cost") && !Mark("drink2", "lock"));
-		Assert.Equal("25", VLab.findChildObj(GameObject.Find("drink2").transform, "cost").GetComponent<Text>().text);
+		Assert.Equal("25", Child("drink2", "cost").GetComponent<Text>().text);
 		Assert.True(Mark("drink3", "lock") && !Mark("drink3", "cost"));
 	}
 
