@@ -83,13 +83,13 @@ public class Game:MonoBehaviour {
                         dataSave.drinksLockL[i] = false;
                     }
                 }).AddTo(cd);
-            }).AddTo(cd);
+            }).AddTo(this);
 
             cheatBtn.OnPointerUpAsObservable().Subscribe(_ =>
             {
                 // Releasing before 5 seconds disposes the pending timer through cd.
                 cd.Clear();
-            }).AddTo(cd);
+            }).AddTo(this);
         }
 
         // FPS текст

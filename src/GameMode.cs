@@ -55,8 +55,8 @@ public class GameMode : MonoBehaviour {
     CompositeDisposable disBtn;
 
     /// <summary>
-    /// Everything is rebuilt on each enable; OnDisable clears dis, so enabling again does not stack
-    /// subscriptions.
+    /// Everything is rebuilt on each enable; OnDisable clears dis and disBtn, so enabling
+    /// again does not stack subscriptions or keep a held pour running.
     /// </summary>
     void OnEnable () {
         dis = new CompositeDisposable ();
@@ -463,6 +463,7 @@ public class GameMode : MonoBehaviour {
     private void OnDisable () {
         SetEnd ();
         dis.Clear ();
+        disBtn.Clear ();
         VSound.StopAllSounds ();
         VSound.DestroyAllSounds ();
     }

@@ -150,6 +150,8 @@ public class GameTests
 		Assert.False(Shown("fruitImage1"));
 		Do("wait 1");
 		Assert.Equal("orange_full", Sprite("fruitImage1"));
+		Do("down pour1", "click back", "wait 0.5", "click play", "click drink0", "wait 0.5");
+		Assert.Equal(0, Drops);
 	}
 
 	[Fact]
