@@ -351,10 +351,10 @@ public class GameMode : MonoBehaviour {
                 p.GetComponent<Rigidbody2D> ().velocity = Vector2.down * 10;
                 currentFruitCount++;
 
-                FruitParticle frutPart = p.GetComponent<FruitParticle> ();
+                FruitParticle fruitPart = p.GetComponent<FruitParticle> ();
                 // A fruit added once the glass is at 80% or more can earn coins right away;
                 // earlier ones are switched on by the pour loop.
-                frutPart.isGetCoin = (currentLiquidCount.Value >= maxLiquidCount * 0.8f);
+                fruitPart.isGetCoin = (currentLiquidCount.Value >= maxLiquidCount * 0.8f);
 
                 p.transform.ObserveEveryValueChanged (t => t.position)
                     .Subscribe (pp => {
@@ -362,8 +362,8 @@ public class GameMode : MonoBehaviour {
                         // it also cancels the 3-coin empty-fruit bonus.
                         if (Mathf.Abs (pp.y) >= 13 || Mathf.Abs (pp.x) >= 9) {
                             currentFruitCount--;
-                            if (frutPart.isGetCoin) {
-                                game.COIN.Value += frutPart.coin;
+                            if (fruitPart.isGetCoin) {
+                                game.COIN.Value += fruitPart.coin;
                                 game.dataSave.coin = game.COIN.Value;
                                 isFruitEmpty = false;
                             }
