@@ -199,8 +199,7 @@ public class GameMode : MonoBehaviour {
                                 p.renderer.material.SetColor ("_Color", game.db.drinks[game.choose].color);
                                 p.sprite.color = game.db.drinks[game.choose].color;
 
-                                var sq = DOTween.Sequence ();
-                                sq.Append (p.transform.DOScale (0.3f, 0.25f)).Append (p.transform.DOScale (1, 0.35f));
+                                DOTween.Sequence ().Append (p.transform.DOScale (0.3f, 0.25f)).Append (p.transform.DOScale (1, 0.35f));
 
                                 // A particle counts as spilled once it passes |y| >= 13 or |x| >=
                                 // 9; it is removed from the glass count and destroyed.
@@ -253,8 +252,7 @@ public class GameMode : MonoBehaviour {
                                     p.renderer.material.SetColor ("_Color", game.db.drinks[game.choose].color2);
                                     p.sprite.color = game.db.drinks[game.choose].color2;
 
-                                    var sq = DOTween.Sequence ();
-                                    sq.Append (p.transform.DOScale (0.3f, 0.25f)).Append (p.transform.DOScale (1, 0.35f));
+                                    DOTween.Sequence ().Append (p.transform.DOScale (0.3f, 0.25f)).Append (p.transform.DOScale (1, 0.35f));
 
                                     p.transform.ObserveEveryValueChanged (t => t.position)
                                         .Subscribe (pp => {
